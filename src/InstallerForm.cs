@@ -36,7 +36,7 @@ sealed class InstallerForm : Form
         browse.SetBounds(598, 155, 48, 30);
         browse.Click += (_, _) =>
         {
-            using var dialog = new FolderBrowserDialog { Description = "Выберите папку, внутри которой будет создана новая папка игры", UseDescriptionForTitle = true };
+            using var dialog = new FolderBrowserDialog { Description = "Выберите папку, внутри которой будет создана новая папка игры" };
             if (dialog.ShowDialog() != DialogResult.OK) return;
             const string folderName = "Last Chaos 2009";
             var candidate = Path.Combine(dialog.SelectedPath, folderName);
@@ -88,7 +88,7 @@ sealed class InstallerForm : Form
                 // The maximum is at least 1, even when Total is 0, and Done is clamped into range.
                 // For example, Done 120 with Total 100 gives a value of 100.
                 bar.Maximum = Math.Max(1, p.Total);
-                bar.Value = Math.Clamp(p.Done, 0, bar.Maximum);
+                bar.Value = Math.Max(0, Math.Min(p.Done, bar.Maximum));
             });
             await engine.InstallAsync(chosen, Site, progress, default, false);
             // Resolving to a full path keeps Launcher.exe and its working directory independent of
