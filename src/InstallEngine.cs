@@ -29,7 +29,7 @@ sealed class InstallEngine
                 response.EnsureSuccessStatusCode();
                 var total = (int)(response.Content.Headers.ContentLength / 1024 ?? 0);
                 using var input = await response.Content.ReadAsStreamAsync();
-                using var output = File.Create(package = download);
+                using var output = File.Create(download);
                 var buffer = new byte[81920];
                 long done = 0;
                 for (int read; (read = await input.ReadAsync(buffer, 0, buffer.Length, cancellationToken)) > 0;)
@@ -40,7 +40,7 @@ sealed class InstallEngine
                         progress.Report(new InstallProgress($"Загрузка клиента: {done / 1024} из {total} КБ", (int)(done / 1024), total));
                 }
             }
-            using var archive = ZipFile.OpenRead(package);
+            using var archive = ZipFile.OpenRead(download ?? package);
             var entries = archive.Entries;
             for (var i = 0; i < entries.Count; i++)
             {
