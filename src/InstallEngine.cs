@@ -15,7 +15,7 @@ sealed class InstallEngine
         var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "client.zip");
         return File.Exists(path) ? path : null;
     }
-    public Task InstallAsync(string target, string site, IProgress<InstallProgress> progress, CancellationToken cancellationToken, bool forceDownload) => Task.Run(async () =>
+    public Task InstallAsync(string target, string portalUrl, IProgress<InstallProgress> progress, CancellationToken cancellationToken, bool forceDownload) => Task.Run(async () =>
     {
         Directory.CreateDirectory(target);
         var package = forceDownload ? null : FindLocalPackage();
@@ -25,7 +25,7 @@ sealed class InstallEngine
             if (download != null)
             {
                 using var http = new HttpClient();
-                using var response = await http.GetAsync((Environment.GetEnvironmentVariable("PORTAL_URL") ?? site) + "/client.zip", HttpCompletionOption.ResponseHeadersRead, cancellationToken);
+                using var response = await http.GetAsync((Environment.GetEnvironmentVariable("PORTAL_URL") ?? portalUrl) + "/client.zip", HttpCompletionOption.ResponseHeadersRead, cancellationToken);
                 response.EnsureSuccessStatusCode();
                 var total = (int)(response.Content.Headers.ContentLength / 1024 ?? 0);
                 using var input = await response.Content.ReadAsStreamAsync();

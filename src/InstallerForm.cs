@@ -11,7 +11,7 @@ using LastChaos.Shared;
 namespace LastChaos.Installer;
 sealed class InstallerForm : Form
 {
-    const string Site = "https://game-portal.example";
+    const string PortalUrl = "https://game-portal.example";
     /// <summary>
     /// Stays null until an install finishes without throwing, so the launcher button has nothing to
     /// start before then.
@@ -90,7 +90,7 @@ sealed class InstallerForm : Form
                 bar.Maximum = Math.Max(1, p.Total);
                 bar.Value = Math.Max(0, Math.Min(p.Done, bar.Maximum));
             });
-            await engine.InstallAsync(chosen, Site, progress, default, false);
+            await engine.InstallAsync(chosen, PortalUrl, progress, default, false);
             // Resolving to a full path keeps Launcher.exe and its working directory independent of
             // the current directory.
             installedPath = Path.GetFullPath(chosen);
